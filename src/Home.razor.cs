@@ -196,7 +196,7 @@ namespace FiskalniPrevoditelj.Components.Pages
                 if (e.LogLevel >= logLevel)
                 {
                     buferListe.Add(e);
-                    await gridPoruka.RefreshDataAsync();
+                    await InvokeAsync(() => gridPoruka?.RefreshDataAsync() ?? Task.CompletedTask);
                 }
             }
         }

@@ -1,0 +1,23 @@
+namespace FiskalniPrevoditelj.Servisi
+{
+    /// <summary>
+    /// Starts the program with Windows: FiskalniPrevoditelj.cmd in the user's Startup folder.
+    /// </summary>
+    public class StartupServis
+    {
+        private static string StartupFajl => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            "Microsoft", "Windows", "Start Menu", "Programs", "Startup", "FiskalniPrevoditelj.cmd");
+
+        public string GetExecutablePath() => Environment.ProcessPath;
+
+        public void AddApplicationToStartup()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(StartupFajl));
+            File.WriteAllText(StartupFajl, $"start \"\" \"{GetExecutablePath()}\"\r\n");
+        }
+
+        public void RemoveApplicationFromStartup() => File.Delete(StartupFajl);
+
+        public bool IsApplicationInStartup() => File.Exists(StartupFajl);
+    }
+}
