@@ -15,6 +15,7 @@ namespace EsirDriver
 
         public event EventHandler<PorukaFiskalnogPrintera> MessageReceived;
 
+        private readonly IPrinterService _printer;
         private EsirConfigModel _esirConfig = new EsirConfigModel();
         private PrevoditeljSettingModel _postavke = new PrevoditeljSettingModel();
         private CancellationTokenSource _petlja;
@@ -23,6 +24,11 @@ namespace EsirDriver
         {
             // POS programs write HCP files in windows-1250.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
+        public FiskalPrevoditeljToEsir(IPrinterService printer = null)
+        {
+            _printer = printer;
         }
 
         public async Task<PorukaFiskalnogPrintera> Konfigurisi(EsirConfigModel esir, PrevoditeljSettingModel prevoditelj)
@@ -116,6 +122,10 @@ namespace EsirDriver
                         new XAttribute("TOTAL", racun.totalAmount),
                         new XAttribute("MSG", racun.messages ?? ""));
                     poruka = Poruka(LogLevel.Info, $"{ime}: izdat račun {racun.invoiceNumber} na {racun.totalAmount}");
+                    if (_esirConfig.renderReceiptImage)
+                    {
+                        poruka = await PrintajEksterno(racun, poruka);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -133,6 +143,25 @@ namespace EsirDriver
                 }
                 Javi(poruka);
             }
+        }
+
+        /// <summary>
+        /// Prints the ESIR's receipt image on PrinterName; when that fails, on the ESIR's own printer
+        /// if UseMainPrinter.
+        /// </summary>
+        private async Task<PorukaFiskalnogPrintera> PrintajEksterno(InvoiceResponseModel racun, PorukaFiskalnogPrintera poruka)
+        {
+            if (_printer?.PrintajSliku(racun.invoiceImagePngBase64 ?? racun.invoiceImagePdfBase64, _esirConfig.PrinterName, 1) == true)
+            {
+                return poruka;
+            }
+            string neuspjeh = $"{poruka.Poruka}, printer {_esirConfig.PrinterName} ga nije isprintao";
+            if (_esirConfig.UseMainPrinter
+                && await _esir.LastInvoice(true, _esirConfig.receiptLayout, _esirConfig.receiptImageFormat, false) != null)
+            {
+                return Poruka(LogLevel.Warning, $"{neuspjeh}, isprintan je na glavnom printeru ESIR-a");
+            }
+            return EsirApi.Greska($"{neuspjeh}: račun nije isprintan");
         }
 
         private InvoiceRequestModel NapraviRacun(XDocument dokument)

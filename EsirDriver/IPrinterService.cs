@@ -6,5 +6,11 @@ namespace EsirDriver
     public interface IPrinterService
     {
         List<string> ListPirnters();
+
+        /// <summary>
+        /// Prints a base64 PDF or PNG at the scale (1 = a pixel per PDF point) as ESC/POS raster
+        /// with a cut; says whether the printer took it.
+        /// </summary>
+        bool PrintajSliku(string base64, string printerName, float scale);
     }
 }

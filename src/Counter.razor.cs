@@ -163,7 +163,7 @@ public class Counter : ComponentBase
 
     private void printPdf()
     {
-        
+        Console.WriteLine(printService.PrintajSliku(base64Image, odabraniPrinter, scale) ? "Pdf isprintan" : "Pdf nije isprintan");
     }
 
     /// <summary>

@@ -110,9 +110,9 @@ public class Weather : ComponentBase
 
             // 2. SLAGANJE HEADER-A
             sb.Append(alignCenter);
-            // Bold is switched on and then straight off with no text in between, so the separator
-            // after it prints in normal weight.
+            // The header lines print in bold; the separator after them prints in normal weight.
             sb.Append(boldOn);
+            headerLines.ForEach(linija => sb.AppendLine(linija));
             sb.Append(boldOff);
             sb.AppendLine(GenerisiSeparator());
 

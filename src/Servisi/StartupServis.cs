@@ -16,7 +16,13 @@ namespace FiskalniPrevoditelj.Servisi
             File.WriteAllText(StartupFajl, $"start \"\" \"{GetExecutablePath()}\"\r\n");
         }
 
-        public void RemoveApplicationFromStartup() => File.Delete(StartupFajl);
+        public void RemoveApplicationFromStartup()
+        {
+            if (IsApplicationInStartup())
+            {
+                File.Delete(StartupFajl);
+            }
+        }
 
         public bool IsApplicationInStartup() => File.Exists(StartupFajl);
     }

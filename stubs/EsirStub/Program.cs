@@ -1,7 +1,7 @@
 // Stand-in for the ESIR, the fiscal system's local HTTP API, which cannot be had here. It does the
 // ESIR's work in memory on 127.0.0.1: API key, pin, known tax labels, invoices counted up, cash, the
-// last invoice with its receipt image (a PDF written by hand, PNG rendered from it), and "printing"
-// on its own printer, which writes the text to this console.
+// last invoice with its receipt image (a PDF written by hand, a point per slip pixel; PNG rendered
+// from it at 72 dpi), and "printing" on its own printer, which writes the text to this console.
 // Start: dotnet run --project stubs/EsirStub -- --urls http://127.0.0.1:5080 --ApiKey=kljuc --Pin=1234
 using System.Globalization;
 using System.Text;
@@ -125,7 +125,7 @@ namespace EsirStub
                 if (format == ReceptImageFormat.PNG)
                 {
                     using var png = new MemoryStream();
-                    PDFtoImage.Conversion.SavePng(png, pdf);
+                    PDFtoImage.Conversion.SavePng(png, pdf, options: new PDFtoImage.RenderOptions(Dpi: 72));
                     odgovor.invoiceImagePngBase64 = Convert.ToBase64String(png.ToArray());
                 }
                 else
