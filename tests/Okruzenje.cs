@@ -66,6 +66,30 @@ namespace FiskalniPrevoditelj.Tests
             return engine;
         }
 
+        /// <summary>
+        /// Saves this test's settings through the program's ConfigSaveServis, as Postavke does.
+        /// </summary>
+        public async Task<ConfigSaveServis> SpasiPostavke(BunitContext ctx)
+        {
+            var konfig = ctx.Services.GetRequiredService<ConfigSaveServis>();
+            await konfig.SetEsirConfg(EsirConfig);
+            await konfig.SetPrevoditeljConfg(Postavke);
+            return konfig;
+        }
+
+        /// <summary>
+        /// The program's engine, configured, after it has issued one receipt.
+        /// </summary>
+        public async Task<FiskalPrevoditeljToEsir> SaRacunom(BunitContext ctx)
+        {
+            var engine = ctx.Services.GetRequiredService<FiskalPrevoditeljToEsir>();
+            await engine.Konfigurisi(EsirConfig, Postavke);
+            engine.Start();
+            await Odgovor("r1.xml");
+            engine.Stop();
+            return engine;
+        }
+
         public void Racun(string ime, string sadrzaj = DvijeStavke) =>
             File.WriteAllText(Path.Combine(Ulaz, ime), sadrzaj, Encoding.GetEncoding(1250));
 

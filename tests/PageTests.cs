@@ -16,9 +16,7 @@ namespace FiskalniPrevoditelj.Tests
         {
             await using Okruzenje o = await Okruzenje.Napravi();
             using var ctx = o.Stranice();
-            var konfig = ctx.Services.GetRequiredService<ConfigSaveServis>();
-            await konfig.SetEsirConfg(o.EsirConfig);
-            await konfig.SetPrevoditeljConfg(o.Postavke);
+            var konfig = await o.SpasiPostavke(ctx);
             var home = Okruzenje.UOkviru<Home>(ctx);
             home.WaitForAssertion(() => Assert.Contains("je spreman", home.Markup), Okruzenje.Rok);
 
@@ -40,9 +38,7 @@ namespace FiskalniPrevoditelj.Tests
         {
             await using Okruzenje o = await Okruzenje.Napravi();
             using var ctx = o.Stranice();
-            var konfig = ctx.Services.GetRequiredService<ConfigSaveServis>();
-            await konfig.SetEsirConfg(o.EsirConfig);
-            await konfig.SetPrevoditeljConfg(o.Postavke);
+            var konfig = await o.SpasiPostavke(ctx);
             var postavke = Okruzenje.UOkviru<Postavke>(ctx);
             postavke.WaitForAssertion(() => Assert.Contains(o.Ulaz, postavke.Markup), Okruzenje.Rok);
 
@@ -77,11 +73,7 @@ namespace FiskalniPrevoditelj.Tests
         {
             await using Okruzenje o = await Okruzenje.Napravi();
             using var ctx = o.Stranice();
-            var engine = ctx.Services.GetRequiredService<FiskalPrevoditeljToEsir>();
-            await engine.Konfigurisi(o.EsirConfig, o.Postavke);
-            engine.Start();
-            await o.Odgovor("r1.xml");
-            engine.Stop();
+            var engine = await o.SaRacunom(ctx);
             var counter = ctx.Render<Counter>();
 
             counter.FindAll("button").First(b => b.TextContent == "Presjek stanja").Click();
@@ -95,11 +87,7 @@ namespace FiskalniPrevoditelj.Tests
         {
             await using Okruzenje o = await Okruzenje.Napravi();
             using var ctx = o.Stranice();
-            var engine = ctx.Services.GetRequiredService<FiskalPrevoditeljToEsir>();
-            await engine.Konfigurisi(o.EsirConfig, o.Postavke);
-            engine.Start();
-            await o.Odgovor("r1.xml");
-            engine.Stop();
+            var engine = await o.SaRacunom(ctx);
 
             var racun = ctx.Render<RacunView>();
 
