@@ -1,6 +1,5 @@
 using Bunit;
 using EsirDriver;
-using EsirDriver.Modeli;
 using FiskalniPrevoditelj.Components;
 using FiskalniPrevoditelj.Components.Pages;
 using FiskalniPrevoditelj.Servisi;
@@ -16,7 +15,7 @@ namespace FiskalniPrevoditelj.Tests
         {
             await using Okruzenje o = await Okruzenje.Napravi();
             using var ctx = o.Stranice();
-            var konfig = await o.SpasiPostavke(ctx);
+            await o.SpasiPostavke(ctx);
             var home = Okruzenje.UOkviru<Home>(ctx);
             home.WaitForAssertion(() => Assert.Contains("je spreman", home.Markup), Okruzenje.Rok);
 
