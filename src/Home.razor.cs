@@ -18,7 +18,7 @@ using Velopack.Locators;
 namespace FiskalniPrevoditelj.Components.Pages
 {
     [Route("/")]
-    public class Home : ComponentBase
+    public class Home : ComponentBase, IDisposable
     {
         [Inject]
         StateServis _statueServis { get; set; }
@@ -251,6 +251,11 @@ namespace FiskalniPrevoditelj.Components.Pages
 
         protected override void OnInitialized()
         {
+        }
+
+        public void Dispose()
+        {
+            _engin.MessageReceived -= Servis_MessageReceived;
         }
     }
 }

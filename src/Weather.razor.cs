@@ -149,16 +149,22 @@ public class Weather : ComponentBase
     }
 
     /// <summary>
-    /// This is async void, so an exception from the driver call is never caught here and does not
-    /// reach the status text.
+    /// The ESIR's answer, or the reason it failed, goes to the status text; the page rerenders once
+    /// the returned task ends.
     /// </summary>
-    private async void presjekStanjaPrint()
+    private async Task presjekStanjaPrint()
     {
-        var odgovor =  await _engin._esir.PresjekStanjaPrint();
+        try
+        {
+            var odgovor =  await _engin._esir.PresjekStanjaPrint();
 
-        Console.WriteLine(odgovor.Poruka);
-       // StateHasChanged is called because the update comes after an await in an async void
-       // handler, which the component cannot wait on.
-       StateHasChanged();  
+            Console.WriteLine(odgovor.Poruka);
+            status = odgovor.Poruka;
+        }
+        catch (Exception ex)
+        {
+            status = "Greška: " + ex.Message;
+        }
+        StateHasChanged();
     }
 }

@@ -5,6 +5,7 @@ using FiskalniPrevoditelj.Components.Pages;
 using FiskalniPrevoditelj.Servisi;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FluentUI.AspNetCore.Components;
+using System.Reflection;
 
 namespace FiskalniPrevoditelj.Tests
 {
@@ -28,8 +29,12 @@ namespace FiskalniPrevoditelj.Tests
             await o.Odgovor("r2.xml");
             o.Racun("r3.xml", "<RECEIPT><DATA");
             home.WaitForAssertion(() => Assert.Contains("r3.xml", home.Markup), Okruzenje.Rok);
-            ctx.Services.GetRequiredService<FiskalPrevoditeljToEsir>().Stop();
+            var engine = ctx.Services.GetRequiredService<FiskalPrevoditeljToEsir>();
+            engine.Stop();
             Assert.DoesNotContain("r2.xml", home.Markup);
+
+            home.Render(p => p.Add(l => l.Body, b => { b.OpenComponent<Weather>(0); b.CloseComponent(); }));
+            Assert.Null(typeof(FiskalPrevoditeljToEsir).GetField("MessageReceived", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(engine));
         }
 
         [Fact]
@@ -105,6 +110,9 @@ namespace FiskalniPrevoditelj.Tests
             }
             var weather = ctx.Render<Weather>();
             var print = () => weather.FindAll("button").First(b => b.TextContent == "Klikni za Print").Click();
+
+            weather.FindAll("button").First(b => b.TextContent == "Presjek").Click();
+            weather.WaitForAssertion(() => Assert.Contains("Status: ESIR nije dostupan", weather.Markup), Okruzenje.Rok);
 
             print();
             Assert.Contains("Greška pri slanju na printer.", weather.Markup);
