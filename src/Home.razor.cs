@@ -21,7 +21,7 @@ namespace FiskalniPrevoditelj.Components.Pages
     public class Home : ComponentBase, IDisposable
     {
         [Inject]
-        StateServis _statueServis { get; set; }
+        StateServis _stateServis { get; set; }
 
         [Inject]
         IDialogService _dialogService { get; set; }
@@ -123,11 +123,11 @@ namespace FiskalniPrevoditelj.Components.Pages
         {
             try
             {
-                if (_statueServis.FirstRun)
+                if (_stateServis.FirstRun)
                 {
                     // Cleared before the network check so that a later initialization of this page
                     // never checks again, even when the check throws.
-                    _statueServis.FirstRun = false;// prvo resetuj da se ne petlja
+                    _stateServis.FirstRun = false;// prvo resetuj da se ne petlja
 
                     var mgr = new UpdateManager("https://updates.example/");
                     var newVersion = await mgr.CheckForUpdatesAsync();

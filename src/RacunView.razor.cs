@@ -10,7 +10,7 @@ namespace FiskalniPrevoditelj.Components.Pages
     public class RacunView : ComponentBase
     {
         [Inject]
-        private StateServis _statueServis { get; set; }
+        private StateServis _stateServis { get; set; }
 
         [Inject]
         private FiskalPrevoditeljToEsir _engin { get; set; }
