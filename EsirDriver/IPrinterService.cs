@@ -5,7 +5,7 @@ namespace EsirDriver
     /// </summary>
     public interface IPrinterService
     {
-        List<string> ListPirnters();
+        List<string> ListPrinters();
 
         /// <summary>
         /// Prints a base64 PDF or PNG at the scale (1 = a pixel per PDF point) as ESC/POS raster

@@ -141,7 +141,7 @@ public class Counter : ComponentBase
     /// </summary>
     protected override void OnInitialized()
     {
-        printeri = printService.ListPirnters();
+        printeri = printService.ListPrinters();
     }
 
     private int currentCount = 0;

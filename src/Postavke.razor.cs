@@ -380,7 +380,7 @@ namespace FiskalniPrevoditelj.Components.Pages
         {
             try
             {
-                printeri = printService.ListPirnters();
+                printeri = printService.ListPrinters();
                 // Writes the backing field instead of the property. Reflecting the current state
                 // on load must not add or remove the startup entry.
                 isStartupEnabled = _startupServis.IsApplicationInStartup();

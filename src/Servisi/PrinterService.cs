@@ -20,7 +20,7 @@ namespace FiskalniPrevoditelj.Servisi
         [DllImport("winspool.drv", EntryPoint = "EnumPrintersW", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern bool EnumPrinters(int flags, string name, uint level, IntPtr pPrinterEnum, uint cbBuf, out uint pcbNeeded, out uint pcReturned);
 
-        public List<string> ListPirnters()
+        public List<string> ListPrinters()
         {
             var printeri = new List<string>();
             EnumPrinters(PRINTER_ENUM_LOCAL | PRINTER_ENUM_CONNECTIONS, null, 4, IntPtr.Zero, 0, out uint potrebno, out _);
