@@ -38,7 +38,7 @@ public class Counter : ComponentBase
 
         builder.OpenComponent<Microsoft.FluentUI.AspNetCore.Components.FluentSelect<string>>(1);
         builder.AddComponentParameter(2, "Label", "Select a person");
-        builder.AddComponentParameter(3, "Items", (IEnumerable<string>)printeri);
+        builder.AddComponentParameter(3, "Items", printeri);
         builder.AddComponentParameter(4, "Id", "people-listbox");
         builder.AddComponentParameter(5, "Width", "600px");
         builder.AddComponentParameter(6, "Height", "250px");

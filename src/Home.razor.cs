@@ -67,21 +67,21 @@ namespace FiskalniPrevoditelj.Components.Pages
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(toolbar =>
             {
                 toolbar.OpenComponent<FluentButton>(4);
-                toolbar.AddComponentParameter(5, "Appearance", (Appearance?)Appearance.Accent);
+                toolbar.AddComponentParameter(5, "Appearance", Appearance.Accent);
                 toolbar.AddComponentParameter(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _engin.Start()));
                 toolbar.AddAttribute(7, "ChildContent", (RenderFragment)(content => content.AddContent(8, "Pokreni servis")));
                 toolbar.CloseComponent();
                 toolbar.AddMarkupContent(9, "\r\n    ");
 
                 toolbar.OpenComponent<FluentButton>(10);
-                toolbar.AddComponentParameter(11, "Appearance", (Appearance?)Appearance.Stealth);
+                toolbar.AddComponentParameter(11, "Appearance", Appearance.Stealth);
                 toolbar.AddComponentParameter(12, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _engin.Stop()));
                 toolbar.AddAttribute(13, "ChildContent", (RenderFragment)(content => content.AddContent(14, "Zaustavi server")));
                 toolbar.CloseComponent();
                 toolbar.AddMarkupContent(15, "\r\n    ");
 
                 toolbar.OpenComponent<FluentButton>(16);
-                toolbar.AddComponentParameter(17, "Appearance", (Appearance?)Appearance.Stealth);
+                toolbar.AddComponentParameter(17, "Appearance", Appearance.Stealth);
                 toolbar.AddComponentParameter(18, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _engin.Konfigurisi(esirConfigModel, prevoditeljSettingModel)));
                 toolbar.AddAttribute(19, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(20, "Rekonfiguriši")));
                 toolbar.CloseComponent();
@@ -104,14 +104,14 @@ namespace FiskalniPrevoditelj.Components.Pages
             {
                 columns.OpenComponent<PropertyColumn<PorukaFiskalnogPrintera, string>>(31);
                 columns.AddComponentParameter(32, "Property", (Expression<Func<PorukaFiskalnogPrintera, string>>)(p => p.Poruka));
-                columns.AddComponentParameter(33, "Sortable", (bool?)true);
+                columns.AddComponentParameter(33, "Sortable", true);
                 columns.CloseComponent();
                 columns.AddMarkupContent(34, "\r\n    ");
 
                 columns.OpenComponent<PropertyColumn<PorukaFiskalnogPrintera, LogLevel>>(35);
                 columns.AddComponentParameter(36, "Property", (Expression<Func<PorukaFiskalnogPrintera, LogLevel>>)(p => p.LogLevel));
                 columns.AddComponentParameter(37, "Width", "150px");
-                columns.AddComponentParameter(38, "Sortable", (bool?)true);
+                columns.AddComponentParameter(38, "Sortable", true);
                 columns.CloseComponent();
             }));
             // Captures the grid so the message handler can call RefreshDataAsync on it.

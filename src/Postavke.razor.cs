@@ -428,11 +428,11 @@ namespace FiskalniPrevoditelj.Components.Pages
                 // selection.
                 InvoiceType tempType = InvoiceType.Normal;
                 ReceiptLayoutType layouttipy = ReceiptLayoutType.Full;
-                EsirDriver.Modeli.esir.ReceptImageFormat format = EsirDriver.Modeli.esir.ReceptImageFormat.PNG;
+                ReceptImageFormat format = ReceptImageFormat.PNG;
                 
                 Enum.TryParse<InvoiceType>(odabraniModelRada , true, out tempType);
-                Enum.TryParse<EsirDriver.Modeli.esir.ReceiptLayoutType>(odabraniSlip, true, out layouttipy);
-                Enum.TryParse<EsirDriver.Modeli.esir.ReceptImageFormat>(odabraniFormatRacuna, true, out format);
+                Enum.TryParse<ReceiptLayoutType>(odabraniSlip, true, out layouttipy);
+                Enum.TryParse<ReceptImageFormat>(odabraniFormatRacuna, true, out format);
                 configModel.EsirConfigModel.OperationMode = tempType;
                 configModel.EsirConfigModel.receiptLayout = layouttipy;
                 configModel.EsirConfigModel.receiptImageFormat = format;
@@ -480,14 +480,13 @@ namespace FiskalniPrevoditelj.Components.Pages
                 } 
                 else
                 {
-                    _toastService.ShowInfo(poruka.Poruka, default, default, default);
+                    _toastService.ShowInfo(poruka.Poruka);
                 }
             }
             catch (Exception ex)
             {
                 System.Console.WriteLine("Error saving data: " + ex.Message);
-                string notificationMsg = $"Greška u spašavaanju postavki ex:" +  ex.Message;
-                _toastService.ShowToast(ToastIntent.Error, notificationMsg);
+                _toastService.ShowToast(ToastIntent.Error, "Greška u spašavaanju postavki ex:" +  ex.Message);
             }
 
         }
